@@ -15,10 +15,14 @@ namespace ThemeEditorAddIn.Example {
             ViewService viewService = new ViewService();
             Open(args[0], viewService);
             WPFSceneView view = (WPFSceneView)viewService.ActiveView;
+            if(view == null) {
+                Console.WriteLine("No MainWindow.xaml");
+                return;
+            }
             SceneViewModel model = view.ViewModel;
             Console.WriteLine("Document: " + view.DocumentReference.DisplayName);
             Console.WriteLine("View mode: " + view.ViewMode);
-            Console.WriteLine("Editing: " + model.ActiveEditingContainer.DisplayName + "." + model.ActiveEditingProperty.Name + " = " + model.ActiveEditingPath.Node.Value);
+            Console.WriteLine(model.ActiveEditingContainer == null ? "Editing: nothing" : "Editing: " + model.ActiveEditingContainer.DisplayName + "." + model.ActiveEditingProperty.Name + " = " + model.ActiveEditingPath.Node.Value);
         }
         /// <summary>Loads the add-in, opens the folder as a solution and runs the Dispatcher until idle.</summary>
         public static void Open(string folder, ViewService viewService) {

@@ -32,6 +32,8 @@ namespace DevExpress.Xpf.ThemeEditor.Blend.AddIn {
             Initialize(services);
         }
         public void Unload() {
+            projectManager.SolutionOpened -= OnSolutionOpened;
+            projectManager.BuildManager.BuildCompleted -= OnBuildCompleted;
         }
         #endregion
         void Initialize(IServices services) {
@@ -56,6 +58,8 @@ namespace DevExpress.Xpf.ThemeEditor.Blend.AddIn {
         }
         IProjectItem GetMainWindow() {
             IProject project = GetProject();
+            if(project == null)
+                return null;
             // Matches the display name case-insensitively, in the first project only.
             IProjectItem result = project.Items.FirstOrDefault(item => string.Equals(item.DocumentReference.DisplayName, "MainWindow.xaml", StringComparison.OrdinalIgnoreCase));
             Debug.Assert(result != null, "MainWindow.xaml does not exist.");
@@ -72,14 +76,17 @@ namespace DevExpress.Xpf.ThemeEditor.Blend.AddIn {
             projectManager.BuildManager.BuildCompleted += OnBuildCompleted;
             commandService.Execute("Project_Rebuild", CommandInvocationSource.MainMenu);
         }
-        void OpenView() {
+        bool OpenView() {
             IProjectItem mainWindow = GetMainWindow();
+            if(mainWindow == null)
+                return false;
             mainWindow.OpenView(true);
             WPFSceneView activeView = viewService.ActiveView as WPFSceneView;
             Debug.Assert(activeView != null, "OpenView: ActiveView == null");
             // Switching to editing mode makes the designer surface available for the element
             // lookup in ExecuteEditTemplate.
             activeView.ViewMode = ViewMode.Editing;
+            return true;
         }
         class PropertyInfo {
             public PropertyInfo(ReferenceStep property, Microsoft.Expression.DesignModel.Core.DocumentNodePath path) {
@@ -92,13 +99,15 @@ namespace DevExpress.Xpf.ThemeEditor.Blend.AddIn {
         void ExecuteEditTemplate() {
             WPFSceneView view = viewService.ActiveView as WPFSceneView;
             SceneElement element = GetSceneElement(view, "TargetControl");
+            if(element == null)
+                return;
             PropertyInfo targetPropertyInfo = GetTargetPropertyInfo(element);
+            if(targetPropertyInfo == null)
+                return;
             Debug.Assert(targetPropertyInfo != null, "ExecuteEditTemplate: targetPropertyInfo == null");
             Debug.Assert(targetPropertyInfo.Property != null, "ExecuteEditTemplate: targetPropertyInfo.Property == null");
-            // Path is dereferenced here before its own null check on the next line, so a null path
-            // throws rather than asserting.
-            Debug.Assert(targetPropertyInfo.Path.Node != null, "ExecuteEditTemplate: targetPropertyInfo.Path.Node == null");
             Debug.Assert(targetPropertyInfo.Path != null, "ExecuteEditTemplate: targetPropertyInfo.Path == null");
+            Debug.Assert(targetPropertyInfo.Path.Node != null, "ExecuteEditTemplate: targetPropertyInfo.Path.Node == null");
             // All edits go through one transaction so entering template editing is a single
             // undoable step; disposing without Commit discards it.
             using(SceneEditTransaction transaction = view.ViewModel.CreateEditTransaction("EditTemplateTransaction", true)) {
@@ -164,8 +173,8 @@ namespace DevExpress.Xpf.ThemeEditor.Blend.AddIn {
             // opened; running synchronously inside SolutionOpened would act on a half-initialized
             // project.
             UIThreadDispatcher.Instance.BeginInvoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle, new Action(() => {
-                OpenView();
-                ExecuteEditTemplate();
+                if(OpenView())
+                    ExecuteEditTemplate();
             }));
         }
         void OnBuildCompleted(object sender, Microsoft.Expression.Project.Build.BuildCompletedEventArgs e) {
@@ -176,8 +185,8 @@ namespace DevExpress.Xpf.ThemeEditor.Blend.AddIn {
             // SystemIdle is lower than ApplicationIdle, so this waits until the designer has also
             // processed its post-build work.
             UIThreadDispatcher.Instance.BeginInvoke(System.Windows.Threading.DispatcherPriority.SystemIdle, new Action(() => {
-                OpenView();
-                ExecuteEditTemplate();
+                if(OpenView())
+                    ExecuteEditTemplate();
             }));
         }
     }

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Microsoft.Expression.DesignSurface.Pipeline;
 using Microsoft.Expression.DesignSurface.View;
 using Microsoft.Expression.DesignSurface.ViewModel;
@@ -44,12 +43,13 @@ namespace ThemeEditorAddIn.Tests {
             Assert.Equal("mainwindow.xaml", view.DocumentReference.DisplayName);
             Assert.Equal("TargetControlHost", view.ViewModel.ActiveEditingContainer.DisplayName);
         }
-        [Fact]
-        public void NoTargetPropertySetThrowsAndLeavesNoEditingContainer() {
-            ViewService viewService = new ViewService();
-            TargetInvocationException exception = Assert.Throws<TargetInvocationException>(() => Open(Solution("MainWindow.xaml", "<Control x:Name='TargetControl'/>"), viewService));
-            Assert.IsType<NullReferenceException>(exception.InnerException);
-            Assert.Null(((SceneView)viewService.ActiveView).ViewModel.ActiveEditingContainer);
+        [Theory]
+        [InlineData("Other.xaml", "<Control x:Name='TargetControl' TargetStyle='S'/>")]
+        [InlineData("MainWindow.xaml", "<Control x:Name='Other' TargetStyle='S'/>")]
+        [InlineData("MainWindow.xaml", "<Control x:Name='TargetControl'/>")]
+        public void LeavesNoEditingContainerWithoutMainWindowTargetOrSetProperty(string fileName, string targetControl) {
+            SceneView view = Open(Solution(fileName, targetControl), new ViewService());
+            Assert.Null(view?.ViewModel.ActiveEditingContainer);
         }
     }
 }
